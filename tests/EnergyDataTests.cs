@@ -11,35 +11,40 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Starts the OPC XML-DA gateway stand-in at the shipped gw.config URL, with its values file.
+    /// Starts a stand-in from stubs/ beside the tests and waits for its first line.
     /// </summary>
-    public class GatewayFixture : IDisposable
+    public class StandIn : IDisposable
     {
         public static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
-        public static readonly string ValuesFile = Path.Combine(Dir, "values.txt");
-        private readonly Process gateway;
+        private readonly Process process;
 
-        public GatewayFixture()
+        public StandIn(string arguments)
         {
-            File.WriteAllText(ValuesFile, "");
-            gateway = Process.Start(new ProcessStartInfo("mono", $"OpcGateway.exe \"{ValuesFile}\"")
-            {
-                WorkingDirectory = Dir,
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            });
-            gateway.StandardOutput.ReadLine();
+            process = Process.Start(new ProcessStartInfo("mono", arguments) { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true });
+            process.StandardOutput.ReadLine();
         }
 
         public void Dispose()
         {
-            gateway.Kill();
+            process.Kill();
+        }
+    }
+
+    /// <summary>
+    /// The OPC XML-DA gateway stand-in at the shipped gw.config URL, with its values file.
+    /// </summary>
+    public class GatewayFixture : StandIn
+    {
+        public static readonly string ValuesFile = Path.Combine(Dir, "values.txt");
+
+        public GatewayFixture() : base($"OpcGateway.exe \"{Path.Combine(Dir, "values.txt")}\"")
+        {
         }
     }
 
     public class EnergyDataTests : IClassFixture<GatewayFixture>
     {
-        private static readonly string Dir = GatewayFixture.Dir;
+        private static readonly string Dir = StandIn.Dir;
 
         private static void Template(string buildingId, string text)
         {
