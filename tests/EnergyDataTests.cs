@@ -37,7 +37,7 @@ namespace Tests
     {
         public static readonly string ValuesFile = Path.Combine(Dir, "values.txt");
 
-        public GatewayFixture() : base($"OpcGateway.exe \"{Path.Combine(Dir, "values.txt")}\"")
+        public GatewayFixture() : base($"OpcGateway.exe \"{ValuesFile}\"")
         {
         }
     }

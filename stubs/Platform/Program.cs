@@ -84,8 +84,8 @@ namespace Platform
                     if (command == 3)
                     {
                         md5 = MD5Helper.GetMD5Hash(body);
-                        Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "received"));
-                        File.WriteAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "received", Path.GetFileName(fileName ?? "unnamed.zip")), DataEncryption.DecryptMsg(body));
+                        string received = Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "received")).FullName;
+                        File.WriteAllBytes(Path.Combine(received, Path.GetFileName(fileName ?? "unnamed.zip")), DataEncryption.DecryptMsg(body));
                         Console.WriteLine("EnergyData: {0} stored, {1} enveloped bytes, md5 {2}", fileName, body.Length, md5);
                         continue;
                     }
@@ -98,15 +98,16 @@ namespace Platform
                     string result = pass ? "pass" : "fail";
                     if (command == 4)
                         result = pass && Text(xml, "root/packet/md5") == md5 ? "md5 matched" : "md5 differs";
-                    string reply = string.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?><root><common><node_id>{0}</node_id><building_id>{1}</building_id><type>{2}</type></common><result>{3}</result></root>",
-                        node, building, type, result);
+                    string reply = command == 0
+                        ? string.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?><root><common><node_id>{0}</node_id><building_id>{1}</building_id><type>result</type></common><id_validate operation=\"result\"><result>{2}</result></id_validate></root>",
+                            node, building, result)
+                        : string.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?><root><common><node_id>{0}</node_id><building_id>{1}</building_id><type>{2}</type></common><result>{3}</result></root>",
+                            node, building, type, result);
                     byte[] replyBytes = Encoding.UTF8.GetBytes(reply);
                     if (command == 0)
                     {
-                        reply = string.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?><root><common><node_id>{0}</node_id><building_id>{1}</building_id><type>result</type></common><id_validate operation=\"result\"><result>{2}</result></id_validate></root>",
-                            node, building, result);
                         lock (signLock)
-                            replyBytes = DataEncryption.SignMsg(Encoding.UTF8.GetBytes(reply));
+                            replyBytes = DataEncryption.SignMsg(replyBytes);
                     }
                     stream.Write(replyBytes, 0, replyBytes.Length);
                     Console.WriteLine("command {0} ({1}) from node {2} building {3}: {4}", command, type, node, building, result);
