@@ -23,7 +23,7 @@ namespace Example
         private static byte[] Exchange(SimpleTcpClient client, byte[] frame)
         {
             List<byte> reply = new List<byte>();
-            EventHandler<DataReceivedEventArgs> received = (sender, e) => reply.AddRange(e.Data.Array);
+            EventHandler<DataReceivedEventArgs> received = (sender, e) => reply.AddRange(e.Data);
             client.Events.DataReceived += received;
             client.Send(frame);
             Thread.Sleep(1000);

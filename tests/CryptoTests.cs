@@ -58,7 +58,9 @@ namespace Tests
         {
             EnvelopeForPlatform();
             byte[] data = Encoding.UTF8.GetBytes("zip bytes");
-            Assert.Equal(data, DataEncryption.DecryptMsg(DataEncryption.EncryptMsg(data)));
+            byte[] envelope = DataEncryption.EncryptMsg(data);
+            Assert.Equal(data, DataEncryption.DecryptMsg(envelope));
+            Assert.Throws<ApplicationException>(() => DataEncryption.DecryptMsg(envelope.Take(envelope.Length - 1).ToArray()));
         }
 
         [Fact]

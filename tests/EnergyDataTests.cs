@@ -85,7 +85,7 @@ namespace Tests
         }
 
         [Fact]
-        public void EnergyXmlOverTwoPasses()
+        public void EnergyXmlOverThreePasses()
         {
             foreach (string file in new[] { "JNCache.xml", "SNoCache.txt" })
                 File.Delete(Path.Combine(Dir, file));
@@ -114,11 +114,17 @@ namespace Tests
             Assert.Equal(new[] { "B012000000004", "B012000000005", "B012000000006" }, Field("F_HourResultID"));
             Assert.Equal(new[] { "20.0000", "0.0000", "0.0000" }, Field("F_HourValue"));
             Assert.Equal(string.Format("{0:F4}", Math.Round(20 * 0.1229, 4)), Field("F_HourEquValue")[0]);
-            Assert.Equal(new[] { "1", "1", "1" }, Field("F_State"));
+            Assert.Equal(new[] { "0", "1", "1" }, Field("F_State"));
             Assert.True(File.Exists(DataFile.BuildingDirectory("B01") + ".zip"));
             Assert.Equal("7", File.ReadAllText(Path.Combine(Dir, "SNoCache.txt")).Trim('\uFEFF', '\r', '\n'));
             Assert.True(LastValueFileCache.SearchTag("T3", out cached));
             Assert.Equal(10, cached.TagValue);
+
+            // A pass with only bad readings still writes results, so their numbers are kept used.
+            File.WriteAllText(GatewayFixture.ValuesFile, "");
+            BuildingXML.Generate("B01");
+            EnergyDataXML.Generate(device);
+            Assert.Equal("10", File.ReadAllText(Path.Combine(Dir, "SNoCache.txt")).Trim('\uFEFF', '\r', '\n'));
         }
     }
 }

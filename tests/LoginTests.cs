@@ -3,6 +3,8 @@ using SuperSimpleTcp;
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Tests
@@ -24,6 +26,32 @@ namespace Tests
             SimpleTcpClient client = new SimpleTcpClient("127.0.0.1", PlatformFixture.Port);
             client.Connect();
             Assert.True(new LogInState().Run(client, CryptoTests.Client, "N01", "B01"));
+        }
+
+        [Fact]
+        public void LogInStateJoinsAReplyInTwoParts()
+        {
+            TcpListener platform = new TcpListener(IPAddress.Loopback, 0);
+            platform.Start();
+            try
+            {
+                SimpleTcpClient client = new SimpleTcpClient("127.0.0.1", ((IPEndPoint)platform.LocalEndpoint).Port);
+                client.Connect();
+                NetworkStream stream = platform.AcceptTcpClient().GetStream();
+                byte[] reply = CryptoTests.Sign(CryptoTests.Platform, "<root><id_validate><result>pass</result></id_validate></root>");
+                Task.Run(() =>
+                {
+                    stream.Read(new byte[8192], 0, 8192);
+                    stream.Write(reply, 0, 100);
+                    Thread.Sleep(300);
+                    stream.Write(reply, 100, reply.Length - 100);
+                });
+                Assert.True(new LogInState().Run(client, CryptoTests.Client, "N01", "B01"));
+            }
+            finally
+            {
+                platform.Stop();
+            }
         }
 
         [Fact]

@@ -126,7 +126,12 @@ namespace Crypter
         {
             int nDataBufLen = encodedEnvelopedCms.Length;
             byte[] pbDataBuf = new byte[nDataBufLen];
-            DECHNIC_DecodeEnvelop(encodedEnvelopedCms, encodedEnvelopedCms.Length, pbDataBuf, ref nDataBufLen);
+            int num = DECHNIC_DecodeEnvelop(encodedEnvelopedCms, encodedEnvelopedCms.Length, pbDataBuf, ref nDataBufLen);
+            if (num != 0)
+            {
+                Log4netHelper.ErrorFormat("数字信封解密出错:{0}", new object[] { num });
+                throw new ApplicationException(string.Format("数字信封解密出错:{0}", num));
+            }
             byte[] dst = new byte[nDataBufLen];
             Buffer.BlockCopy(pbDataBuf, 0, dst, 0, nDataBufLen);
             pbDataBuf = null;

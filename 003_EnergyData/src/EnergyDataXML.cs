@@ -78,7 +78,7 @@ namespace EnergyData
 
                 //当时间采集周期内能耗累加值
                 energyXMLData.HourValue = 0.0f;
-                // State 1 (invalid) is the default; no path here ever sets it to 0.
+                // State 1 (invalid) is the default; a good reading that does not fall sets it to 0.
                 energyXMLData.HourEquValue = 0.0f;
                 //数据状态:0为有效;1为无效;2为重传;3为反控 
                 energyXMLData.State = 1;
@@ -111,6 +111,7 @@ namespace EnergyData
                                 break;
                             }
                             energyXMLData.HourEquValue = Math.Round(energyXMLData.HourValue * HourEquValueRate,4);
+                            energyXMLData.State = 0;
                         }
                         else
                         {
@@ -333,11 +334,11 @@ namespace EnergyData
             //如果采集到实时数据进行缓存
             if (newCacheDatas.Count > 0)
             {
-                // The serial number is saved only when some tag had a good reading; otherwise the
-                // numbers used this run are given out again after reload.
                 LastValueFileCache.SaveCacheToFile(newCacheDatas);
-                SNoFileCache.SaveSNoToFile();
             }
+            // The serial number is saved on every pass, so the numbers used this run are not given
+            // out again after reload.
+            SNoFileCache.SaveSNoToFile();
 
             //保证缓存数据同文件数据相同
             LastValueFileCache.LoadCacheFromFile();

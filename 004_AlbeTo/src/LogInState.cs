@@ -20,23 +20,36 @@ namespace AlbeTo
             buffer.Clear();
             byte[] login = LogIn.Encode(SignerCert, nodeId, buildingId);
             client.Events.DataReceived += Events_DataReceived;
-            client.Send(login);
-            // Only data received during this wait is collected. Later bytes are ignored because
-            // the handler is removed next.
-            Thread.Sleep(2000);
-            // Unsubscribing stops repeated calls from stacking handlers on the same client.
-            client.Events.DataReceived -= Events_DataReceived;
-            // No reply within the window is reported as an exception, not as a failed login.
-            if (buffer.Count == 0)
+            try
             {
-                throw new Exception("没有收到登录验证消息");
+                client.Send(login);
+                // Only data received during this wait is collected. Later bytes are ignored because
+                // the handler is removed next.
+                Thread.Sleep(2000);
             }
-            return LogIn.Decode(buffer.ToArray());
+            finally
+            {
+                // Unsubscribing, also when Send throws, stops repeated calls from stacking handlers
+                // on the same client.
+                client.Events.DataReceived -= Events_DataReceived;
+            }
+            lock (buffer)
+            {
+                // No reply within the window is reported as an exception, not as a failed login.
+                if (buffer.Count == 0)
+                {
+                    throw new Exception("没有收到登录验证消息");
+                }
+                return LogIn.Decode(buffer.ToArray());
+            }
         }
 
         private void Events_DataReceived(object sender, DataReceivedEventArgs e)
         {
-            buffer.AddRange(e.Data.Array);
+            lock (buffer)
+            {
+                buffer.AddRange(e.Data);
+            }
         }
     }
 }

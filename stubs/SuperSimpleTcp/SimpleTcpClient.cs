@@ -14,7 +14,7 @@ namespace SuperSimpleTcp
         }
 
         /// <summary>
-        /// Exactly the bytes of one receive: the segment covers its whole array.
+        /// The bytes of one receive: a segment of the client's receive buffer, valid during the event.
         /// </summary>
         public ArraySegment<byte> Data { get; }
     }
@@ -63,9 +63,7 @@ namespace SuperSimpleTcp
                 int read;
                 while ((read = _client.GetStream().Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    byte[] data = new byte[read];
-                    Buffer.BlockCopy(buffer, 0, data, 0, read);
-                    Events.HandleDataReceived(this, new DataReceivedEventArgs(new ArraySegment<byte>(data)));
+                    Events.HandleDataReceived(this, new DataReceivedEventArgs(new ArraySegment<byte>(buffer, 0, read)));
                 }
             }
             catch (Exception)
