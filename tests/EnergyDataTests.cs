@@ -111,12 +111,13 @@ namespace Tests
             XmlNodeList results = energy.SelectNodes("root/data/Build[@id='B01']/EnergyItemHourResult");
             Assert.Equal(3, results.Count);
             string[] Field(string name) => results.Cast<XmlNode>().Select(r => r[name].InnerText).ToArray();
+            string SNo() => File.ReadAllText(Path.Combine(Dir, "SNoCache.txt")).Trim('\uFEFF', '\r', '\n');
             Assert.Equal(new[] { "B012000000004", "B012000000005", "B012000000006" }, Field("F_HourResultID"));
             Assert.Equal(new[] { "20.0000", "0.0000", "0.0000" }, Field("F_HourValue"));
             Assert.Equal(string.Format("{0:F4}", Math.Round(20 * 0.1229, 4)), Field("F_HourEquValue")[0]);
             Assert.Equal(new[] { "0", "1", "1" }, Field("F_State"));
             Assert.True(File.Exists(DataFile.BuildingDirectory("B01") + ".zip"));
-            Assert.Equal("7", File.ReadAllText(Path.Combine(Dir, "SNoCache.txt")).Trim('\uFEFF', '\r', '\n'));
+            Assert.Equal("7", SNo());
             Assert.True(LastValueFileCache.SearchTag("T3", out cached));
             Assert.Equal(10, cached.TagValue);
 
@@ -124,7 +125,7 @@ namespace Tests
             File.WriteAllText(GatewayFixture.ValuesFile, "");
             BuildingXML.Generate("B01");
             EnergyDataXML.Generate(device);
-            Assert.Equal("10", File.ReadAllText(Path.Combine(Dir, "SNoCache.txt")).Trim('\uFEFF', '\r', '\n'));
+            Assert.Equal("10", SNo());
         }
     }
 }

@@ -28,17 +28,31 @@ namespace Tests
             Assert.True(new LogInState().Run(client, CryptoTests.Client, "N01", "B01"));
         }
 
+        /// <summary>
+        /// Runs a test with a client connected to a listener of its own, and the listener's end.
+        /// </summary>
+        private static void OverOwnListener(Action<SimpleTcpClient, NetworkStream> test)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                SimpleTcpClient client = new SimpleTcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+                client.Connect();
+                test(client, listener.AcceptTcpClient().GetStream());
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
         [Fact]
         public void LogInStateJoinsAReplyInTwoParts()
         {
-            TcpListener platform = new TcpListener(IPAddress.Loopback, 0);
-            platform.Start();
-            try
+            byte[] reply = CryptoTests.Sign(CryptoTests.Platform, "<root><id_validate><result>pass</result></id_validate></root>");
+            OverOwnListener((client, stream) =>
             {
-                SimpleTcpClient client = new SimpleTcpClient("127.0.0.1", ((IPEndPoint)platform.LocalEndpoint).Port);
-                client.Connect();
-                NetworkStream stream = platform.AcceptTcpClient().GetStream();
-                byte[] reply = CryptoTests.Sign(CryptoTests.Platform, "<root><id_validate><result>pass</result></id_validate></root>");
                 Task.Run(() =>
                 {
                     stream.Read(new byte[8192], 0, 8192);
@@ -47,29 +61,13 @@ namespace Tests
                     stream.Write(reply, 100, reply.Length - 100);
                 });
                 Assert.True(new LogInState().Run(client, CryptoTests.Client, "N01", "B01"));
-            }
-            finally
-            {
-                platform.Stop();
-            }
+            });
         }
 
         [Fact]
         public void LogInStateWithoutReplyThrows()
         {
-            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
-            silent.Start();
-            try
-            {
-                SimpleTcpClient client = new SimpleTcpClient("127.0.0.1", ((IPEndPoint)silent.LocalEndpoint).Port);
-                client.Connect();
-                silent.AcceptTcpClient();
-                Assert.Throws<Exception>(() => new LogInState().Run(client, CryptoTests.Client, "N01", "B01"));
-            }
-            finally
-            {
-                silent.Stop();
-            }
+            OverOwnListener((client, silent) => Assert.Throws<Exception>(() => new LogInState().Run(client, CryptoTests.Client, "N01", "B01")));
         }
     }
 }
