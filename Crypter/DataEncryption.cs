@@ -26,23 +26,23 @@ namespace Crypter
             byte[] pCert = new byte[0x800];
             int nLen = pCert.Length;
             signerCertThumbprint = signerCertThumbprint.Replace(" ", "");
-            byte[] buffer2 = Utils.HexStrToByte(signerCertThumbprint);
-            int num2 = -1;
+            byte[] thumbprintBytes = Utils.HexStrToByte(signerCertThumbprint);
+            int result = -1;
             try
             {
-                num2 = DECHNIC_GetCertByPrm(buffer2, buffer2.Length, pCert, ref nLen);
+                result = DECHNIC_GetCertByPrm(thumbprintBytes, thumbprintBytes.Length, pCert, ref nLen);
             }
             catch (Exception exception)
             {
-                Log4netHelper.ErrorFormat("调用DECHNIC_GetCertByPrm错误:{0}", new object[] { exception.Message });
+                Log4netHelper.ErrorFormat("调用DECHNIC_GetCertByPrm错误:{0}", exception.Message);
                 throw new ApplicationException(string.Format("调用DECHNIC_GetCertByPrm错误:{0}", exception.Message));
             }
-            if (num2 != 0)
+            if (result != 0)
             {
-                throw new ApplicationException(string.Format("读取证书错误:{0}", num2));
+                throw new ApplicationException(string.Format("读取证书错误:{0}", result));
             }
-            byte[] dst = new byte[nLen];
-            Buffer.BlockCopy(pCert, 0, dst, 0, nLen);
+            byte[] cert = new byte[nLen];
+            Buffer.BlockCopy(pCert, 0, cert, 0, nLen);
             if ((CertThumbprint == null) || !CertThumbprint.Equals(signerCertThumbprint))
             {
                 CertThumbprint = signerCertThumbprint;
@@ -50,25 +50,25 @@ namespace Crypter
                 Buffer.BlockCopy(pCert, 0, LocalCert, 0, nLen);
             }
             pCert = null;
-            return dst;
+            return cert;
         }
 
         public static byte[] SignMsg(byte[] dataBuffer)
         {
-            int num = (dataBuffer.Length + 0x400) * 2;
-            byte[] pbSignedDataBuf = new byte[num];
-            byte[] buffer2 = getSignerCert(CertThumbprint);
+            int nSignedDataBufLen = (dataBuffer.Length + 0x400) * 2;
+            byte[] pbSignedDataBuf = new byte[nSignedDataBufLen];
+            byte[] signerCert = getSignerCert(CertThumbprint);
             int pnSignedDataLen = 0;
-            int num3 = DECHNIC_PKCS7Sign(buffer2, buffer2.Length, dataBuffer, dataBuffer.Length, pbSignedDataBuf, ref pnSignedDataLen);
-            if (num3 != 0)
+            int result = DECHNIC_PKCS7Sign(signerCert, signerCert.Length, dataBuffer, dataBuffer.Length, pbSignedDataBuf, ref pnSignedDataLen);
+            if (result != 0)
             {
-                Log4netHelper.ErrorFormat("签名错误:{0}", new object[] { num3 });
-                throw new ApplicationException(string.Format("签名错误:{0}", num3));
+                Log4netHelper.ErrorFormat("签名错误:{0}", result);
+                throw new ApplicationException(string.Format("签名错误:{0}", result));
             }
-            byte[] dst = new byte[pnSignedDataLen];
-            Buffer.BlockCopy(pbSignedDataBuf, 0, dst, 0, pnSignedDataLen);
+            byte[] signedData = new byte[pnSignedDataLen];
+            Buffer.BlockCopy(pbSignedDataBuf, 0, signedData, 0, pnSignedDataLen);
             pbSignedDataBuf = null;
-            return dst;
+            return signedData;
         }
 
         public static void SetSignerCert(string signerCertThumbprint)
@@ -87,21 +87,21 @@ namespace Crypter
             int pnSenderCertDataLen = 0;
             byte[] pchSenderCertData = new byte[0x1000];
             byte[] pbDataBuf = new byte[nDataBufLen];
-            int num3 = DECHNIC_PKCS7Verify(encodedSignedCms, encodedSignedCms.Length, pbDataBuf, ref nDataBufLen, pchSenderCertData, ref pnSenderCertDataLen, null, 0, null, 0);
-            if (num3 != 0)
+            int result = DECHNIC_PKCS7Verify(encodedSignedCms, encodedSignedCms.Length, pbDataBuf, ref nDataBufLen, pchSenderCertData, ref pnSenderCertDataLen, null, 0, null, 0);
+            if (result != 0)
             {
-                Log4netHelper.ErrorFormat("验证签名出错:{0}", new object[] { num3 });
-                throw new ApplicationException(string.Format("验证签名出错:{0}", num3));
+                Log4netHelper.ErrorFormat("验证签名出错:{0}", result);
+                throw new ApplicationException(string.Format("验证签名出错:{0}", result));
             }
             decodeData = new byte[nDataBufLen];
             Buffer.BlockCopy(pbDataBuf, 0, decodeData, 0, nDataBufLen);
-            byte[] dst = new byte[pnSenderCertDataLen];
-            Buffer.BlockCopy(pchSenderCertData, 0, dst, 0, pnSenderCertDataLen);
-            senderCert = new X509Certificate2(dst);
-            dst = null;
+            byte[] senderCertData = new byte[pnSenderCertDataLen];
+            Buffer.BlockCopy(pchSenderCertData, 0, senderCertData, 0, pnSenderCertDataLen);
+            senderCert = new X509Certificate2(senderCertData);
+            senderCertData = null;
             pchSenderCertData = null;
             pbDataBuf = null;
-            return (num3 == 0);
+            return (result == 0);
         }
 
         public static byte[] EncryptMsg(byte[] msg)
@@ -110,32 +110,32 @@ namespace Crypter
             byte[] rawCertData = ServerCert.GetRawCertData();
             int nEncodedDataBufLen = (msg.Length + 0x1000) * 2;
             byte[] pbEncodedDataBuf = new byte[nEncodedDataBufLen];
-            int num3 = DECHNIC_EncodeEnvelop(pbSenderCertData, pbSenderCertData.Length, rawCertData, rawCertData.Length, msg, msg.Length, pbEncodedDataBuf, ref nEncodedDataBufLen);
-            if (num3 != 0)
+            int result = DECHNIC_EncodeEnvelop(pbSenderCertData, pbSenderCertData.Length, rawCertData, rawCertData.Length, msg, msg.Length, pbEncodedDataBuf, ref nEncodedDataBufLen);
+            if (result != 0)
             {
-                Log4netHelper.ErrorFormat("数字信封加密出错:{0}", new object[] { num3 });
-                throw new ApplicationException(string.Format("数字信封加密出错:{0}", num3));
+                Log4netHelper.ErrorFormat("数字信封加密出错:{0}", result);
+                throw new ApplicationException(string.Format("数字信封加密出错:{0}", result));
             }
-            byte[] dst = new byte[nEncodedDataBufLen];
-            Buffer.BlockCopy(pbEncodedDataBuf, 0, dst, 0, nEncodedDataBufLen);
+            byte[] envelopedData = new byte[nEncodedDataBufLen];
+            Buffer.BlockCopy(pbEncodedDataBuf, 0, envelopedData, 0, nEncodedDataBufLen);
             pbEncodedDataBuf = null;
-            return dst;
+            return envelopedData;
         }
 
         public static byte[] DecryptMsg(byte[] encodedEnvelopedCms)
         {
             int nDataBufLen = encodedEnvelopedCms.Length;
             byte[] pbDataBuf = new byte[nDataBufLen];
-            int num = DECHNIC_DecodeEnvelop(encodedEnvelopedCms, encodedEnvelopedCms.Length, pbDataBuf, ref nDataBufLen);
-            if (num != 0)
+            int result = DECHNIC_DecodeEnvelop(encodedEnvelopedCms, encodedEnvelopedCms.Length, pbDataBuf, ref nDataBufLen);
+            if (result != 0)
             {
-                Log4netHelper.ErrorFormat("数字信封解密出错:{0}", new object[] { num });
-                throw new ApplicationException(string.Format("数字信封解密出错:{0}", num));
+                Log4netHelper.ErrorFormat("数字信封解密出错:{0}", result);
+                throw new ApplicationException(string.Format("数字信封解密出错:{0}", result));
             }
-            byte[] dst = new byte[nDataBufLen];
-            Buffer.BlockCopy(pbDataBuf, 0, dst, 0, nDataBufLen);
+            byte[] data = new byte[nDataBufLen];
+            Buffer.BlockCopy(pbDataBuf, 0, data, 0, nDataBufLen);
             pbDataBuf = null;
-            return dst;
+            return data;
         }
     }
 }

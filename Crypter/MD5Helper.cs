@@ -10,9 +10,9 @@ namespace Crypter
             using (MD5 md5 = MD5.Create())
             {
                 StringBuilder builder = new StringBuilder();
-                foreach (byte num in md5.ComputeHash(data))
+                foreach (byte b in md5.ComputeHash(data))
                 {
-                    builder.AppendFormat("{0:x2}", num);
+                    builder.AppendFormat("{0:x2}", b);
                 }
                 return builder.ToString();
             }

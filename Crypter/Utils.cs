@@ -7,21 +7,21 @@ namespace Crypter
     {
         public static byte[] HexStrToByte(string s)
         {
-            int num = 0;
+            int index = 0;
             try
             {
                 byte[] buffer = new byte[s.Length / 2];
-                num = 0;
-                while (num < s.Length)
+                index = 0;
+                while (index < s.Length)
                 {
-                    buffer[num / 2] = byte.Parse(s.Substring(num, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
-                    num += 2;
+                    buffer[index / 2] = byte.Parse(s.Substring(index, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
+                    index += 2;
                 }
                 return buffer;
             }
             catch
             {
-                throw new ApplicationException(string.Format("处理证书指纹是发生错误:{0},当前字节{1}", s, num));
+                throw new ApplicationException(string.Format("处理证书指纹是发生错误:{0},当前字节{1}", s, index));
             }
         }
 
@@ -29,20 +29,20 @@ namespace Crypter
         {
             _str = _str.Replace(" ", "");
             byte[] bytes = Encoding.UTF8.GetBytes(_str);
-            string str = string.Empty;
+            string hex = string.Empty;
             for (int i = 0; i < bytes.Length; i++)
             {
-                str = str + Convert.ToString((int) bytes[i], 0x10) + " ";
+                hex = hex + Convert.ToString(bytes[i], 16) + " ";
             }
-            return str;
+            return hex;
         }
 
         public static string ByteArrayToHexString(byte[] bytes)
         {
             StringBuilder builder = new StringBuilder();
-            foreach (byte num in bytes)
+            foreach (byte b in bytes)
             {
-                builder.AppendFormat("{0:x2} ", num);
+                builder.AppendFormat("{0:x2} ", b);
             }
             return builder.ToString();
         }
