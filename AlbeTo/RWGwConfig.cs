@@ -54,9 +54,9 @@ namespace AlbeTo
             {
                 XmlDocument xml = new XmlDocument();
                 xml.Load(gwConfigPath);
-                // A missing URI element makes xn null, which surfaces as a false return.
-                XmlNode xn = xml.SelectSingleNode("/configuration/URI");
-                xn.InnerText = url;
+                // A missing URI element makes uriNode null, which surfaces as a false return.
+                XmlNode uriNode = xml.SelectSingleNode("/configuration/URI");
+                uriNode.InnerText = url;
                 xml.Save(gwConfigPath);
             }
             catch (Exception)

@@ -59,19 +59,19 @@ namespace DBConfigure
             sqlCmd.Connection = m_dbConnection;
             sqlCmd.CommandText = "SELECT tagId,energyItemCode FROM JNPoint WHERE deviceid = @deviceId;";
             sqlCmd.Parameters.AddWithValue("@deviceId", deviceId);
-            List<TagInfo> linkList = new List<TagInfo>();
-            SQLiteDataReader sQLiteDataReader = sqlCmd.ExecuteReader();
-            while (sQLiteDataReader.Read())
+            List<TagInfo> tagList = new List<TagInfo>();
+            SQLiteDataReader reader = sqlCmd.ExecuteReader();
+            while (reader.Read())
             {
-                TagInfo link = new TagInfo();
+                TagInfo tag = new TagInfo();
                 // GetString throws on a NULL column, so tagId and energyItemCode must hold text in
                 // every row.
-                link.TagId = sQLiteDataReader.GetString(0);
-                link.EnergyItemCode = sQLiteDataReader.GetString(1);
-                linkList.Add(link);
+                tag.TagId = reader.GetString(0);
+                tag.EnergyItemCode = reader.GetString(1);
+                tagList.Add(tag);
             }
-            sQLiteDataReader.Close();
-            return linkList;
+            reader.Close();
+            return tagList;
         }
 
         public List<DeviceInfo> QueryDevice(int linkId)
@@ -80,18 +80,18 @@ namespace DBConfigure
             sqlCmd.Connection = m_dbConnection;
             sqlCmd.CommandText = "SELECT id,buildingId,nodeId FROM JNDevice WHERE linkid = @linkId;";
             sqlCmd.Parameters.AddWithValue("@linkId", linkId);
-            List<DeviceInfo> linkList = new List<DeviceInfo>();
-            SQLiteDataReader sQLiteDataReader = sqlCmd.ExecuteReader();
-            while (sQLiteDataReader.Read())
+            List<DeviceInfo> deviceList = new List<DeviceInfo>();
+            SQLiteDataReader reader = sqlCmd.ExecuteReader();
+            while (reader.Read())
             {
-                DeviceInfo link = new DeviceInfo();
-                link.Id = sQLiteDataReader.GetInt32(0);
-                link.BuildingId = sQLiteDataReader.GetString(1);
-                link.NodeId = sQLiteDataReader.GetString(2);
-                linkList.Add(link);
+                DeviceInfo device = new DeviceInfo();
+                device.Id = reader.GetInt32(0);
+                device.BuildingId = reader.GetString(1);
+                device.NodeId = reader.GetString(2);
+                deviceList.Add(device);
             }
-            sQLiteDataReader.Close();
-            return linkList;
+            reader.Close();
+            return deviceList;
         }
 
         public bool QueryLink(out LinkInfo link)
@@ -103,18 +103,18 @@ namespace DBConfigure
             // Reads every JNlink row without a filter; each row overwrites the previous values, so
             // the last row read is the one returned.
             sqlCmd.CommandText = "SELECT id,CertThumbprint,IP,Port FROM JNlink";
-            SQLiteDataReader sQLiteDataReader = sqlCmd.ExecuteReader();
-            while (sQLiteDataReader.Read())
+            SQLiteDataReader reader = sqlCmd.ExecuteReader();
+            while (reader.Read())
             {
-                link.Id = sQLiteDataReader.GetInt32(0);
-                link.CertThumbprint = sQLiteDataReader.GetString(1);
-                link.IP = sQLiteDataReader.GetString(2);
-                link.Port = sQLiteDataReader.GetInt32(3);
+                link.Id = reader.GetInt32(0);
+                link.CertThumbprint = reader.GetString(1);
+                link.IP = reader.GetString(2);
+                link.Port = reader.GetInt32(3);
                 // True as soon as at least one row is read; an empty JNlink table leaves link at
                 // its defaults and returns false.
                 bFlag = true;
             }
-            sQLiteDataReader.Close();
+            reader.Close();
             return bFlag;
         }
     }

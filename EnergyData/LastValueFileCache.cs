@@ -83,14 +83,7 @@ namespace EnergyData
 
         public static bool SearchTag(string tagId, out CacheData cacheData)
         {
-            CacheData cacheDataTmp = new CacheData();
-            bool bFound = mapTagId2Value.TryGetValue(tagId, out cacheDataTmp);
-            if (bFound)
-                cacheData = cacheDataTmp;
-            else
-                cacheData = null;
-
-            return bFound;
+            return mapTagId2Value.TryGetValue(tagId, out cacheData);
         }
 
         public static bool SaveCacheToFile(Dictionary<string, CacheData> newCacheDatas)
@@ -109,20 +102,20 @@ namespace EnergyData
             foreach (var data in mapTagId2Value)
             {
                 XmlNode datasNode = doc.CreateElement("Data");
-                XmlElement hourResultIDNode = doc.CreateElement("TagId");
-                hourResultIDNode.InnerText = data.Key;
-                datasNode.AppendChild(hourResultIDNode);
-                XmlElement energyItemCodeNode = doc.CreateElement("Value");
-                energyItemCodeNode.InnerText = data.Value.TagValue.ToString();
-                datasNode.AppendChild(energyItemCodeNode);
+                XmlElement tagIdNode = doc.CreateElement("TagId");
+                tagIdNode.InnerText = data.Key;
+                datasNode.AppendChild(tagIdNode);
+                XmlElement valueNode = doc.CreateElement("Value");
+                valueNode.InnerText = data.Value.TagValue.ToString();
+                datasNode.AppendChild(valueNode);
 
-                XmlElement startHourNode = doc.CreateElement("Quality");
-                startHourNode.InnerText = data.Value.TagQuality.ToString();
-                datasNode.AppendChild(startHourNode);
+                XmlElement qualityNode = doc.CreateElement("Quality");
+                qualityNode.InnerText = data.Value.TagQuality.ToString();
+                datasNode.AppendChild(qualityNode);
 
-                XmlElement endHourNode = doc.CreateElement("TimeStamp");
-                endHourNode.InnerText = data.Value.TimeStamp;
-                datasNode.AppendChild(endHourNode);
+                XmlElement timeStampNode = doc.CreateElement("TimeStamp");
+                timeStampNode.InnerText = data.Value.TimeStamp;
+                datasNode.AppendChild(timeStampNode);
 
                
 

@@ -18,12 +18,12 @@ namespace Packagers
                 return null;
             }
             Log4netHelper.FatalFormat("对{0}文件字节流进行信封加密", zipFilePath);
-            byte[] divBytes = DataEncryption.EncryptMsg(rawBytes);
+            byte[] envelopedBytes = DataEncryption.EncryptMsg(rawBytes);
             // The MD5 is taken over the encrypted bytes, not the zip file, and is the value later
             // sent in packet_end.
-            md5 = MD5Helper.GetMD5Hash(divBytes);
+            md5 = MD5Helper.GetMD5Hash(envelopedBytes);
 
-            return Datagram.CompseDatagram(divBytes, Datagram.CommandType.EnergyData);
+            return Datagram.CompseDatagram(envelopedBytes, Datagram.CommandType.EnergyData);
         }
 
         public static bool Decode(byte[] rawBytes)

@@ -31,8 +31,8 @@ namespace Packagers
             byte[] xmlBytes = new byte[5 * 1024];
             // Unlike the other replies, the login reply is signed and must verify before its XML
             // is read.
-            bool vr = Crypter.DataEncryption.VerifyMsg(rawBytes, ref xmlBytes);
-            if (!vr)
+            bool verified = Crypter.DataEncryption.VerifyMsg(rawBytes, ref xmlBytes);
+            if (!verified)
             {
                 LogsLibrary.Log4netHelper.Error("Login收到回复报文验证失败", null);
                 return false;
